@@ -137,7 +137,7 @@ namespace BELSABEX
             int nIndex = 0;
             if (nowCode != null && nowCode.Length >= wIndex + wLength)
             {
-                string numStr = nowCode.Replace(codeRole.Substring(0, wIndex + 1), "");
+                string numStr = nowCode.Replace(codeRole.Substring(0, wIndex), "");
                 if (nowCode.Length > wIndex + wLength)
                     numStr = numStr.Replace(codeRole.Substring(wIndex + wLength), "");
                 if (!int.TryParse(numStr, out nIndex))
@@ -147,7 +147,7 @@ namespace BELSABEX
             }
             nIndex++;
             if (wIndex > -1 && wWriteLetter != "")
-                codeRole = codeRole.Substring(0, wIndex) + nIndex.ToString("0000") + codeRole.Substring(wIndex + wLength);
+                codeRole = codeRole.Substring(0, wIndex) + nIndex.ToString(wWriteLetter) + codeRole.Substring(wIndex + wLength);
             return codeRole;
         }
     }
