@@ -56,9 +56,6 @@ namespace BELSABEX.Stubs
                         case 0x03: // RPC: sp_executesql
                             Run(ExecuteSql(msg, pg), w);
                             break;
-                        case 0x06: // attention
-                            Done(w, 0x20, 0, 0);
-                            break;
                     }
                     Send(stream, reply.ToArray());
                 }
