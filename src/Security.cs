@@ -19,11 +19,17 @@ namespace BELSABEX
             int i = 0;
             foreach (char cTemp in xPwd.ToCharArray())
             {
+                if (cTemp > 255)
+                {
+                    btyeArray = System.Text.Encoding.UTF8.GetBytes(xPwd);
+                    break;
+                }
                 btyeArray[i] = Convert.ToByte(cTemp);
                 i = i + 1;
             }
             MD5 md5 = new MD5CryptoServiceProvider();
             byte[] md5Array = md5.ComputeHash(btyeArray);
+            md5.Dispose();
             return Convert.ToBase64String(md5Array);
         }
     }

@@ -77,6 +77,7 @@ namespace BELSABEX
                     else if (length >= 11)
                     {
                         digitText = "";
+                        unitText = unitChars.Substring(index, 1);
                         zeroCount++;
                     }
                     else

@@ -45,6 +45,7 @@ namespace BELSABEX.Tests
             DataTable table = Helper.GetDataSet("select ID, name from acc_items where ID > ? order by ID", new OleDbParameter[] { new OleDbParameter("@ID", 3) }).Tables[0];
             Assert.Equal(new[] { 4, 5 }, IDs(table));
             Assert.Equal("b4", table.Rows[0]["name"]);
+            Assert.Equal(new[] { 4, 5 }, IDs(Helper.GetDataSet("select ID, name from acc_items where ID > ? order by ID", new OleDbParameter("@ID", 3)).Tables[0]));
         }
 
         [Fact]

@@ -16,6 +16,7 @@ namespace BELSABEX.Tests
             Assert.Equal("壹仟元零伍分", text.ConvertToCn(1000.05m));
             Assert.Equal("零元整", text.ConvertToCn(0m));
             Assert.Equal("溢出", text.ConvertToCn(10000000000000m));
+            Assert.Equal("壹亿壹仟万元整", text.ConvertToCn(110000000m));
         }
 
         [Fact]
@@ -32,6 +33,7 @@ namespace BELSABEX.Tests
         public void convertCode_DigestsFiveTimes()
         {
             Assert.Equal("g53qxio9OvgAGNE0Pf2v3Q==", Security.convertCode("abc"));
+            Assert.NotEqual(Security.convertCode("密码"), Security.convertCode("密钥"));
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Threading;
 using BELSABEX.Client;
 using BELSABEX.DBHelper;
 using logSystem;
@@ -33,6 +34,7 @@ namespace BELSABEX.Tests
             Assert.Equal(2, Helper.ExecuteCommand("update sql_items set name = @name where name like @like and ID > @ID",
                 new SqlParameter[] { new SqlParameter("@name", "x"), new SqlParameter("@like", "a%"), new SqlParameter("@ID", 1) }));
             Assert.Equal("x", Helper.ReturnStringScalar("select name from sql_items where ID = 5"));
+            Assert.Equal(1, Helper.ExecuteCommand("delete from sql_items where ID = @ID", new SqlParameter("@ID", 6)));
         }
 
         [Fact]
@@ -64,6 +66,26 @@ namespace BELSABEX.Tests
             Assert.Throws<SqlException>(() => Helper.ExecuteCommand("insert into no_such_table values (1)"));
             Assert.Equal("", Helper.ReturnStringScalar("select name from no_such_table"));
             Assert.Equal(0, Helper.GetScalar("select count(*) from no_such_table"));
+        }
+
+        [Fact]
+        public void ReturnStringScalar_NoRowGivesEmptyAndFreesTheConnection()
+        {
+            RuntimeEnv.getInstance().connStr += ";Max Pool Size=1;Connect Timeout=3";
+            Assert.Equal("", Helper.ReturnStringScalar("select name from sql_items where ID = 9"));
+            Assert.Equal("b2", Helper.ReturnStringScalar("select name from sql_items where ID = 2"));
+        }
+
+        [Fact]
+        public void Queries_OnTwoThreadsKeepTheirOwnConnections()
+        {
+            // pg_sleep: the stand-in's PostgreSQL keeps the first query running while the second starts
+            RuntimeEnv.getInstance().connStr += ";Pooling=false";
+            Thread first = new Thread(() => Helper.GetScalar("select count(*) from pg_sleep(1)"));
+            first.Start();
+            Thread.Sleep(400);
+            Assert.Equal(1, Helper.GetScalar("select count(*) from pg_sleep(2)"));
+            first.Join();
         }
 
         [Fact]

@@ -39,8 +39,8 @@ namespace BELSABEX.DBHelper
             PubEnum.dbType dbType = RuntimeEnv.getInstance().dbType;
             switch (dbType)
             {
-                case PubEnum.dbType.MSSqlServer: return SQLDBHelper.ExecuteCommand(sql, (SqlParameter[])((object)values));
-                default: return OLEDBHelper.ExecuteCommand(sql, (OleDbParameter[])((object)values));
+                case PubEnum.dbType.MSSqlServer: return SQLDBHelper.ExecuteCommand(sql, values.Cast<SqlParameter>().ToArray());
+                default: return OLEDBHelper.ExecuteCommand(sql, values.Cast<OleDbParameter>().ToArray());
             }
         }
 
@@ -89,8 +89,8 @@ namespace BELSABEX.DBHelper
 
             switch (dbType)
             {
-                case PubEnum.dbType.MSSqlServer: return SQLDBHelper.GetScalar(sql, (SqlParameter[])((object)values));
-                default: return OLEDBHelper.GetScalar(sql, (OleDbParameter[])((object)values));
+                case PubEnum.dbType.MSSqlServer: return SQLDBHelper.GetScalar(sql, values.Cast<SqlParameter>().ToArray());
+                default: return OLEDBHelper.GetScalar(sql, values.Cast<OleDbParameter>().ToArray());
             }
         }
 
@@ -114,8 +114,8 @@ namespace BELSABEX.DBHelper
             PubEnum.dbType dbType = RuntimeEnv.getInstance().dbType;
             switch (dbType)
             {
-                case PubEnum.dbType.MSSqlServer: return SQLDBHelper.GetDataSet(sql, (SqlParameter[])((object)values));
-                default: return OLEDBHelper.GetDataSet(sql, (OleDbParameter[])((object)values));
+                case PubEnum.dbType.MSSqlServer: return SQLDBHelper.GetDataSet(sql, values.Cast<SqlParameter>().ToArray());
+                default: return OLEDBHelper.GetDataSet(sql, values.Cast<OleDbParameter>().ToArray());
             }
         }
 

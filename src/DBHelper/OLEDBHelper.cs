@@ -11,6 +11,7 @@ namespace BELSABEX.DBHelper
     //Access 数据库
     public static class OLEDBHelper
     {
+        [ThreadStatic]
         private static OleDbConnection connection = null;
 
         public static OleDbConnection Connection
@@ -47,10 +48,16 @@ namespace BELSABEX.DBHelper
         public static int ExecuteCommand(string safeSql)
         {
             OleDbCommand cmd = new OleDbCommand(safeSql, Connection);
-            int result = cmd.ExecuteNonQuery();
-            connection.Close();
-            connection.Dispose();
-            return result;
+            try
+            {
+                int result = cmd.ExecuteNonQuery();
+                return result;
+            }
+            finally
+            {
+                connection.Close();
+                connection.Dispose();
+            }
         }
         /// <summary>
         /// 带参数执行sql语句 ps. OLEDB sql语句使用?代替参数
@@ -65,10 +72,16 @@ namespace BELSABEX.DBHelper
 
             cmd.Parameters.AddRange(para);
             cmd.CommandType = CommandType.Text;
-            int result = cmd.ExecuteNonQuery();
-            connection.Close();
-            connection.Dispose();
-            return result;
+            try
+            {
+                int result = cmd.ExecuteNonQuery();
+                return result;
+            }
+            finally
+            {
+                connection.Close();
+                connection.Dispose();
+            }
         }
 
 
@@ -220,10 +233,16 @@ namespace BELSABEX.DBHelper
 
                 OleDbCommand cmd = new OleDbCommand(safeSql, Connection);
                 OleDbDataAdapter adapter = new OleDbDataAdapter(cmd);
-                adapter.Fill(ds);
-                connection.Close();
-                connection.Dispose();
-                return ds;
+                try
+                {
+                    adapter.Fill(ds);
+                    return ds;
+                }
+                finally
+                {
+                    connection.Close();
+                    connection.Dispose();
+                }
             }
         }
 
@@ -233,10 +252,16 @@ namespace BELSABEX.DBHelper
             OleDbCommand cmd = new OleDbCommand(safeSql, Connection);
             cmd.Parameters.AddRange(para);
             OleDbDataAdapter adapter = new OleDbDataAdapter(cmd);
-            adapter.Fill(ds);
-            connection.Close();
-            connection.Dispose();
-            return ds;
+            try
+            {
+                adapter.Fill(ds);
+                return ds;
+            }
+            finally
+            {
+                connection.Close();
+                connection.Dispose();
+            }
         }
 
 

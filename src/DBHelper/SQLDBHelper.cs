@@ -10,6 +10,7 @@ namespace BELSABEX.DBHelper
     //SqlServer数据库
     public static class SQLDBHelper
     {
+        [ThreadStatic]
         private static SqlConnection connection = null;
 
         public static SqlConnection Connection
@@ -45,11 +46,17 @@ namespace BELSABEX.DBHelper
         public static int ExecuteCommand(string safeSql)
         {
             SqlCommand cmd = new SqlCommand(safeSql, Connection);
-            int result = cmd.ExecuteNonQuery();
-            cmd.Dispose();
-            connection.Close();
-            connection.Dispose();
-            return result;
+            try
+            {
+                int result = cmd.ExecuteNonQuery();
+                cmd.Dispose();
+                return result;
+            }
+            finally
+            {
+                connection.Close();
+                connection.Dispose();
+            }
         }
         /// <summary>
         /// 带参数执行sql语句
@@ -61,10 +68,16 @@ namespace BELSABEX.DBHelper
         {
             SqlCommand cmd = new SqlCommand(sql, Connection);
             cmd.Parameters.AddRange(values);
-            int result = cmd.ExecuteNonQuery();
-            connection.Close();
-            connection.Dispose();
-            return result;
+            try
+            {
+                int result = cmd.ExecuteNonQuery();
+                return result;
+            }
+            finally
+            {
+                connection.Close();
+                connection.Dispose();
+            }
         }
 
 
@@ -83,7 +96,7 @@ namespace BELSABEX.DBHelper
             }
             catch
             {
-                return "";
+                result = "";
             }
             connection.Close();
             connection.Dispose();
@@ -125,10 +138,16 @@ namespace BELSABEX.DBHelper
         {
             SqlCommand cmd = new SqlCommand(sql, Connection);
             cmd.Parameters.AddRange(values);
-            int result = Convert.ToInt32(cmd.ExecuteScalar());
-            connection.Close();
-            connection.Dispose();
-            return result;
+            try
+            {
+                int result = Convert.ToInt32(cmd.ExecuteScalar());
+                return result;
+            }
+            finally
+            {
+                connection.Close();
+                connection.Dispose();
+            }
         }
 
         /// <summary>
@@ -167,11 +186,17 @@ namespace BELSABEX.DBHelper
             DataSet ds = new DataSet();
             SqlCommand cmd = new SqlCommand(safeSql, Connection);
             SqlDataAdapter adapter = new SqlDataAdapter(cmd);
-            adapter.Fill(ds);
-            adapter.Dispose();
-            connection.Close();
-            connection.Dispose();
-            return ds;
+            try
+            {
+                adapter.Fill(ds);
+                adapter.Dispose();
+                return ds;
+            }
+            finally
+            {
+                connection.Close();
+                connection.Dispose();
+            }
         }
         public static DataSet GetDataSet(string sql, params SqlParameter[] values)
         {
@@ -179,11 +204,17 @@ namespace BELSABEX.DBHelper
             SqlCommand cmd = new SqlCommand(sql, Connection);
             cmd.Parameters.AddRange(values);
             SqlDataAdapter adapter = new SqlDataAdapter(cmd);
-            adapter.Fill(ds);
-            adapter.Dispose();
-            connection.Close();
-            connection.Dispose();
-            return ds;
+            try
+            {
+                adapter.Fill(ds);
+                adapter.Dispose();
+                return ds;
+            }
+            finally
+            {
+                connection.Close();
+                connection.Dispose();
+            }
         }
     }
 }
