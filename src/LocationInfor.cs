@@ -43,20 +43,18 @@ namespace BELSABEX
         {
             ManagementClass mc;
             ManagementObjectCollection moc;
-            ManagementObject mo;
             try
             {
                 // mac doubles as the "already collected" flag: once it is set, later instances
                 // skip every WMI query, so all fields are gathered once per process.
-                if (!(mac == null))
+                if (mac != null)
                 {
                     return;
                 }
                 mc = new ManagementClass("Win32_NetworkAdapterConfiguration");
                 moc = mc.GetInstances();
-                foreach (ManagementObject mo_loopVariable in moc)
+                foreach (ManagementObject mo in moc)
                 {
-                    mo = mo_loopVariable;
                     if ((bool)mo["IPEnabled"])
                     {
                         mac = mo["MacAddress"].ToString();
@@ -71,18 +69,16 @@ namespace BELSABEX
                 }
                 mc = new ManagementClass("Win32_DiskDrive");
                 moc = mc.GetInstances();
-                foreach (ManagementObject mo_loopVariable in moc)
+                foreach (ManagementObject mo in moc)
                 {
-                    mo = mo_loopVariable;
                     // With several drives the last one enumerated wins, as the loop never breaks.
                     diskId = (string)mo.Properties["Model"].Value;
                 }
                 
                 mc = new ManagementClass("Win32_Processor");
                 moc = mc.GetInstances();
-                foreach (ManagementObject mo_loopVariable in moc)
+                foreach (ManagementObject mo in moc)
                 {
-                    mo = mo_loopVariable;
                     // On multi-socket machines the last processor's ID is kept.
                     cpuId = mo.Properties["ProcessorId"].Value.ToString();
                 }
@@ -90,18 +86,16 @@ namespace BELSABEX
                 //看物理内存
                 mc = new ManagementClass("Win32_ComputerSystem");
                 moc = mc.GetInstances();
-                foreach (ManagementObject mo_loopVariable in moc)
+                foreach (ManagementObject mo in moc)
                 {
-                    mo = mo_loopVariable;
                     // The value is in bytes, kept as its decimal string.
                     totalPhysicalMemory = mo["TotalPhysicalMemory"].ToString();
                 }
                 //看系统类型
                 mc = new ManagementClass("Win32_ComputerSystem");
                 moc = mc.GetInstances();
-                foreach (ManagementObject mo_loopVariable in moc)
+                foreach (ManagementObject mo in moc)
                 {
-                    mo = mo_loopVariable;
                     systemType = mo["SystemType"].ToString();
                 }
                 moc = null;
@@ -111,7 +105,6 @@ namespace BELSABEX
             {
                 CommFun.writeLog(ex.Message, "获取本地硬件相关信息", -1);
             }
-            finally{ }
         }
     }
 }
