@@ -179,17 +179,16 @@ namespace BELSABEX.DBHelper
 
                 int pageIndex = 1;
                 int pageSize = 10;
-                int pageCount = 1;
 
-                int lastCommaIndexToStringBuilder = safeSql.LastIndexOf(',');
+                int lastCommaIndex = safeSql.LastIndexOf(',');
                 string Temp = safeSql.Substring(safeSql.LastIndexOf(',') + 1);
                 int.TryParse(Temp, out pageSize);
 
 
-                Temp = safeSql.Substring(0, lastCommaIndexToStringBuilder);
+                Temp = safeSql.Substring(0, lastCommaIndex);
                 Temp = Temp.Substring(Temp.LastIndexOf(',') + 1);
 
-                int.TryParse(Temp, out pageCount);
+                int.TryParse(Temp, out pageIndex);
 
 
                 int selectIndex = safeSql.IndexOf("select");
@@ -211,7 +210,7 @@ namespace BELSABEX.DBHelper
                 }
 
 
-                string safeSqlCount = "select count(*)/" + pageSize + " as 总页数, count(*) as 总行数," + pageCount + " as 当前页 from " + tableName;
+                string safeSqlCount = "select count(*)/" + pageSize + " as 总页数, count(*) as 总行数," + pageIndex + " as 当前页 from " + tableName;
                 if (WhereIndex > 0)
                 {
                     safeSqlCount += " where " + condition;
@@ -219,7 +218,7 @@ namespace BELSABEX.DBHelper
 
                 DataTable dt1 = GetDataSet(safeSqlCount).Tables[0];
 
-                DataTable dt2 = GetPage(pageSize, pageCount, field, tableName, primaryKey, false, condition);
+                DataTable dt2 = GetPage(pageSize, pageIndex, field, tableName, primaryKey, false, condition);
                 dt1.TableName = "t1";
                 dt2.TableName = "t2";
                 ds.Tables.Add(new DataTable());
