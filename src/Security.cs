@@ -15,20 +15,20 @@ namespace BELSABEX
         }
         private static string encryptPassword(string xPwd)
         {
-            byte[] btyeArray = new byte[xPwd.Length];
+            byte[] byteArray = new byte[xPwd.Length];
             int i = 0;
             foreach (char cTemp in xPwd.ToCharArray())
             {
                 if (cTemp > 255)
                 {
-                    btyeArray = System.Text.Encoding.UTF8.GetBytes(xPwd);
+                    byteArray = System.Text.Encoding.UTF8.GetBytes(xPwd);
                     break;
                 }
-                btyeArray[i] = Convert.ToByte(cTemp);
+                byteArray[i] = Convert.ToByte(cTemp);
                 i = i + 1;
             }
             MD5 md5 = new MD5CryptoServiceProvider();
-            byte[] md5Array = md5.ComputeHash(btyeArray);
+            byte[] md5Array = md5.ComputeHash(byteArray);
             md5.Dispose();
             return Convert.ToBase64String(md5Array);
         }
